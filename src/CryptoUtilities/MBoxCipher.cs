@@ -88,9 +88,9 @@ namespace CryptoUtilities
             String serviceTag = factory?.SystemInfo?.GetServiceTag();
             String motherboardPPID = factory?.SystemInfo?.GetMotherboardPPID();
             String biosPlatformID = factory?.SystemInfo?.GetBiosPlatformID();
-            Logger.FatalIf(!string.IsNullOrWhiteSpace(serviceTag), "get s1 failed!");
-            Logger.FatalIf(!string.IsNullOrWhiteSpace(motherboardPPID), "get s2 failed!");
-            Logger.FatalIf(!string.IsNullOrWhiteSpace(biosPlatformID), "get s3 failed!");
+            Logger.FatalIf(string.IsNullOrWhiteSpace(serviceTag), "get s1 failed!");
+            Logger.FatalIf(string.IsNullOrWhiteSpace(motherboardPPID), "get s2 failed!");
+            Logger.FatalIf(string.IsNullOrWhiteSpace(biosPlatformID), "get s3 failed!");
             if (_seed1 == null && _seed2 == null && _seed3 == null)
             {
                 _seed1 = _cipher_seeds_prefix + serviceTag;
