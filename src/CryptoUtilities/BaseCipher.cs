@@ -85,6 +85,7 @@ namespace CryptoUtilities
                         File.Delete(dstFile);
                     stream = new FileStream(dstFile, FileMode.Create, FileAccess.ReadWrite);
                     stream.Write(encryptedBytes, 0, encryptedBytes.Length);
+                    result = true;
                 }
                 else
                 {
@@ -96,7 +97,6 @@ namespace CryptoUtilities
                     stream.Close();
                     stream = null;
                 }
-                result = true;
             }
             catch (Exception e)
             {
@@ -191,6 +191,7 @@ namespace CryptoUtilities
                         File.Delete(dstFile);
                     stream = new FileStream(dstFile, FileMode.Create, FileAccess.ReadWrite);
                     stream.Write(deSourceBytes, 0, deSourceBytes.Length);
+                    result = true;
                 }
                 else
                 {
@@ -202,7 +203,6 @@ namespace CryptoUtilities
                     stream.Close();
                     stream = null;
                 }
-                result = true;
             }
             catch (Exception e)
             {
