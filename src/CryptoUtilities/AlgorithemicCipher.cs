@@ -167,6 +167,8 @@ namespace CryptoUtilities
                 //when the encryptor is not the same one that's inside the encrypted file keys/ivs.
                 Logger.Error("AlgorithemicCipher.Dncrypt Fail exception: " + ex.Message);
                 decryptedData = null;
+                // a failed final block leaves the decryptor mid-stream, so the next call starts from fresh transforms
+                InitRijndaelManaged();
             }
 
             return decryptedData;

@@ -38,13 +38,13 @@ namespace CryptoUtilities
         /// <returns></returns>
         public static string SecureStringToString(SecureString value)
         {
+            if (value == null)
+            {
+                return null;
+            }
             IntPtr valuePtr = IntPtr.Zero;
             try
             {
-                if (value == null)
-                {
-                    return null;
-                }
                 valuePtr = Marshal.SecureStringToGlobalAllocUnicode(value);
                 return Marshal.PtrToStringUni(valuePtr);
             }
