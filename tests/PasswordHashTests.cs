@@ -22,6 +22,14 @@ namespace Tests
             string hashed = _passwordHash.CreateFromUserInput("keyed", 0x41);
             Assert.True(_passwordHash.VerifyPassword("keyed", hashed, 0x41));
             Assert.False(_passwordHash.VerifyPassword("keyed", hashed, 0x42));
+
+            string wide = _passwordHash.CreateFromUserInput("\u0141", 0x41);
+            Assert.True(_passwordHash.VerifyPassword("\u0141", wide, 0x41));
+            Assert.False(_passwordHash.VerifyPassword("A", wide, 0x41));
+
+            // stored earlier for "Grüße" with key 0x41; one byte a char within Latin-1 keeps it verifying
+            const string stored = "50|umzcWXbT06CBNWk2t/AB8E2kJpERab88GPXnfH4eCMVZQJcfgHV0+vk8kd1hq30rdVWjnekJ/uA41ZUq+CoUyg==|qzFN8s14LwdtSUAR/y3P6RvoN0Cm542Aw2K5+A8IsOOpy2HRwM9xu+N2OLCZ+RA8jnVlCP6deRbkXegPdRcd0Q==";
+            Assert.True(_passwordHash.VerifyPassword("Gr\u00fc\u00dfe", stored, 0x41));
         }
 
         [Fact]

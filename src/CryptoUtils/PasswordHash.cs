@@ -89,17 +89,15 @@ namespace CryptoUtils
             if (szEncryptionKey > 0)
             {
                 // Xor cleartext with szEncryptionKey
-                byte[] baCleartext = new byte[cleartext.Length];
-                int k = 0;
-                // Iterating a string yields chars, each cast to byte, so only the low 8 bits of
-                // every UTF-16 code unit are kept; the result has one byte per char.
-                foreach (byte ch in cleartext)
+                // One byte per char while every char fits in a byte; a password with a char above 255
+                // is taken as its UTF-8 bytes, so no char loses its high byte.
+                byte[] baCleartext = cleartext.Any(c => c > 0xFF) ? Encoding.UTF8.GetBytes(cleartext) : cleartext.Select(c => (byte)c).ToArray();
+                for (int k = 0; k < baCleartext.Length; k++)
                 {
                     // Only the low byte of szEncryptionKey affects the result; e.g. 0x141 and 0x41
                     // both XOR with 0x41.
-                    byte chw = (byte)((byte)ch ^ szEncryptionKey);
+                    byte chw = (byte)(baCleartext[k] ^ szEncryptionKey);
                     baCleartext[k] = chw;
-                    k++;
                 }
 
                 using (Rfc2898DeriveBytes hasher = new Rfc2898DeriveBytes(baCleartext, salt, iterations))
