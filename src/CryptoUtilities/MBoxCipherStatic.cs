@@ -19,10 +19,7 @@ namespace CryptoUtilities
                 if (string.IsNullOrWhiteSpace(name))
                     return null;
 
-                string _cipher = string.Empty;
-                if (cipher != null) 
-                    _cipher = cipher;
-                return CryptoUtils.GenerateSHA256Hash(System.Text.Encoding.UTF8.GetBytes(name.ToUpper() + User_Name_Cipher_Separator + _cipher + salt));
+                return CryptoUtils.GenerateSHA256Hash(System.Text.Encoding.UTF8.GetBytes(name.ToUpper() + User_Name_Cipher_Separator + cipher + salt));
             }
         }
 }

@@ -41,7 +41,7 @@ namespace CryptoUtils
             Hash = hash;
         }
 
-        internal static HashedPassword CreateFromUserInput(String cleartextPassword, int nIterationCount = 10000, int szEncryptionKey = 0)
+        internal static HashedPassword CreateFromUserInput(String cleartextPassword, int nIterationCount = DefaultHashIterations, int szEncryptionKey = 0)
         {
             var salt = GenerateRandomSalt();
             var hash = GenerateHash(cleartextPassword, salt, nIterationCount, szEncryptionKey);
@@ -96,8 +96,7 @@ namespace CryptoUtils
                 {
                     // Only the low byte of szEncryptionKey affects the result; e.g. 0x141 and 0x41
                     // both XOR with 0x41.
-                    byte chw = (byte)(baCleartext[k] ^ szEncryptionKey);
-                    baCleartext[k] = chw;
+                    baCleartext[k] = (byte)(baCleartext[k] ^ szEncryptionKey);
                 }
 
                 using (Rfc2898DeriveBytes hasher = new Rfc2898DeriveBytes(baCleartext, salt, iterations))

@@ -42,8 +42,7 @@ namespace CryptoUtils
             {
                 byte[] keyBytes = System.Convert.FromBase64String(key);    // Convert key to binary (byte array)
                 // SuiteB.Encrypt output is Base64-encoded so COM callers receive a plain string.
-                var result = Convert.ToBase64String(SuiteB.Encrypt(keyBytes, new ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes(plaintext))));
-                return result;
+                return Convert.ToBase64String(SuiteB.Encrypt(keyBytes, new ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes(plaintext))));
             }
             catch (System.Exception ex)
             {
@@ -78,8 +77,7 @@ namespace CryptoUtils
         {
             try
             {
-                var result = Convert.ToBase64String(SuiteB.Encrypt(key, new ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes(plaintext))));
-                return result;
+                return Convert.ToBase64String(SuiteB.Encrypt(key, new ArraySegment<byte>(System.Text.Encoding.UTF8.GetBytes(plaintext))));
             }
             catch (System.Exception ex)
             {
@@ -94,10 +92,9 @@ namespace CryptoUtils
 
             try
             {
-                byte[] keyBytes = key;
                 byte[] dataBytes = System.Convert.FromBase64String(encryptedData);    // Convert the base64 string to binary (byte array)
 
-                var result = SuiteB.Decrypt(keyBytes, new ArraySegment<byte>(dataBytes));     // Inferno
+                var result = SuiteB.Decrypt(key, new ArraySegment<byte>(dataBytes));     // Inferno
                 return System.Text.Encoding.UTF8.GetString(result);
             }
             catch (System.Exception ex)
@@ -110,10 +107,10 @@ namespace CryptoUtils
         {
             // Integer division makes n*4/3 round down, then the next step rounds up to a multiple
             // of 4; e.g. 10 bytes gives 13, then 16, which is the Base64 length of 10 bytes.
-            long charSize = ((long)(plainArray.Length * 4 / 3));
+            long charSize = plainArray.Length * 4 / 3;
             if (charSize % 4 != 0) { charSize += 4 - (charSize % 4); }
-            // plainArray.Length * 4 is computed in int before the long cast, so very large inputs
-            // can overflow.
+            // plainArray.Length * 4 is computed in int before it is widened to long, so very large
+            // inputs can overflow.
             char[] base64Array = new char[charSize];
             ArraySegment<byte> dataBytes = new ArraySegment<byte>();
 
@@ -124,10 +121,7 @@ namespace CryptoUtils
                 // Encoding to Base64 and decoding straight back gives a copy of plainArray, so the
                 // buffer passed to SuiteB is one this method owns and wipes.
                 dataBytes = new ArraySegment<byte>(System.Convert.FromBase64CharArray(base64Array, 0, base64Array.Length));
-                var resultBytes = SuiteB.Encrypt(keyBytes, dataBytes); 
-                var result = Convert.ToBase64String(resultBytes);
-                
-                return result;
+                return Convert.ToBase64String(SuiteB.Encrypt(keyBytes, dataBytes));
             }
             catch (System.Exception ex)
             {
