@@ -137,14 +137,14 @@ namespace CryptoUtilities
             }
 
             string plainText = null;
-            byte[] encryptorByte = null;
-            byte[] deEncryptorByte = null;
+            byte[] encryptedBytes = null;
+            byte[] decryptedBytes = null;
             try
             {
-                encryptorByte = Convert.FromBase64String(dataString);
-                deEncryptorByte = Decrypt(encryptorByte);
-                if (deEncryptorByte != null)
-                    plainText = Encoding.UTF8.GetString(deEncryptorByte);
+                encryptedBytes = Convert.FromBase64String(dataString);
+                decryptedBytes = Decrypt(encryptedBytes);
+                if (decryptedBytes != null)
+                    plainText = Encoding.UTF8.GetString(decryptedBytes);
             }
             catch (FormatException fe)
             {
@@ -152,7 +152,7 @@ namespace CryptoUtilities
             }
             catch (ArgumentException ae)
             {
-                Logger.Error(string.Format("The byte {0} contains invalid Unicode code points! ArgumentException:{1}", deEncryptorByte, ae.Message));
+                Logger.Error(string.Format("The byte {0} contains invalid Unicode code points! ArgumentException:{1}", decryptedBytes, ae.Message));
             }
             catch (Exception e)
             {
@@ -299,21 +299,21 @@ namespace CryptoUtilities
             }
 
             byte[] sha256Checksum = CryptoUtils.GenerateSHA256HashFromFile(filePath);
-            byte[] decryptedFileSignature = null;
+            byte[] encryptedSignature = null;
             try
             {
-                decryptedFileSignature = Convert.FromBase64String(signature);
+                encryptedSignature = Convert.FromBase64String(signature);
             }
             catch
             {
                 Logger.Error("BaseCipher.VerifySignature Fail: fileSignatureStr can't Convert.FromBase64String");
                 return false;
             }
-            byte[] fileSignature = Decrypt(decryptedFileSignature);
+            byte[] fileSignature = Decrypt(encryptedSignature);
             if (fileSignature == null)
                 return false;
 
-            return fileSignature.AsQueryable().SequenceEqual(sha256Checksum);
+            return fileSignature.SequenceEqual(sha256Checksum);
         }
 
     }

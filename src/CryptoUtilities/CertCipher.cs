@@ -85,7 +85,7 @@ namespace CryptoUtilities
 
         public override byte[] Decrypt(byte[] encryptorByte)
         {
-            byte[] deEncryptorByte = null;
+            byte[] decryptedBytes = null;
 
             if (encryptorByte == null)
             {
@@ -95,14 +95,14 @@ namespace CryptoUtilities
 
             try
             {
-                deEncryptorByte = _rsa.Decrypt(encryptorByte, _fOAEP);
+                decryptedBytes = _rsa.Decrypt(encryptorByte, _fOAEP);
             }
             catch (Exception exception)
             {
                 Logger.Error("CertCipher Fail exception: " + exception.Message);  
             }
 
-            return deEncryptorByte;
+            return decryptedBytes;
         }
     }
 }

@@ -76,7 +76,7 @@ namespace CryptoUtilities
         }
 
         //A single shared hash instance is used; every use of it is locked on _syncRoot.
-        private static HashAlgorithm _iSHA = new SHA256CryptoServiceProvider();
+        private static HashAlgorithm _sha256 = new SHA256CryptoServiceProvider();
         private static object _syncRoot = new object();
 
         /// <summary>
@@ -91,9 +91,9 @@ namespace CryptoUtilities
 
             byte[] result = null;
 
-            lock (_syncRoot)//call the ComputeHash in the syncroot to avoid the multi-thread issue caused by ComputerHash method.
+            lock (_syncRoot)//call the ComputeHash in the syncroot to avoid the multi-thread issue caused by ComputeHash method.
             {
-                result = _iSHA.ComputeHash(bytes);
+                result = _sha256.ComputeHash(bytes);
             }
 
             return result;
@@ -136,9 +136,9 @@ namespace CryptoUtilities
             {
                 using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    lock (_syncRoot)//call the ComputeHash in the syncroot to avoid the multi-thread issue caused by ComputerHash method.
+                    lock (_syncRoot)//call the ComputeHash in the syncroot to avoid the multi-thread issue caused by ComputeHash method.
                     {
-                        result = _iSHA.ComputeHash(stream);
+                        result = _sha256.ComputeHash(stream);
                     }
                 }
             }
